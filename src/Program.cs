@@ -1,0 +1,213 @@
+using System;
+using System.IO;
+using System.Management;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+namespace Unshared
+{
+    /// <summary>
+    /// Console program run when the add-in is removed: deletes the add-in folder's network share,
+    /// then deletes the trusted catalog entry from the registry hive of the user at the console.
+    /// </summary>
+    class Program
+    {
+        /// <summary>
+        /// The type of information contained in the token
+        /// </summary>
+        private enum TokenInformationClass
+        {
+            /// <summary>
+            /// Must match the native TOKEN_INFORMATION_CLASS value for TokenOwner, because it is
+            /// passed straight to GetTokenInformation.
+            /// </summary>
+            TokenOwner = 4,
+        }
+
+        /// <summary>
+        /// Struct to marshal the call to GetTokenInformation in to
+        /// </summary>
+        private struct TokenOwner
+        {
+            /// <summary>
+            /// Points into the buffer GetTokenInformation filled, so it is only valid until that
+            /// buffer is freed.
+            /// </summary>
+            public IntPtr Owner;
+        }
+
+        /// <summary>
+        /// Advapi32
+        /// </summary>
+        [DllImport("advapi32.dll", SetLastError = true)]
+        private static extern bool GetTokenInformation(IntPtr tokenHandle, TokenInformationClass tokenInformationClass, IntPtr tokenInformation, int tokenInformationLength, out int ReturnLength);
+
+        /// <summary>
+        /// Kernel 32
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32.dll")]
+        private static extern uint WTSGetActiveConsoleSessionId();
+
+        /// <summary>
+        /// WTSApi32
+        /// </summary>
+        [DllImport("wtsapi32.dll", SetLastError = true)]
+        private static extern bool WTSQueryUserToken(UInt32 sessionId, out IntPtr Token);
+
+        /// <summary>
+        /// For convertingsid to string
+        /// </summary>
+        [DllImport("advapi32", CharSet = CharSet.Auto, SetLastError = true)]
+        internal static extern bool ConvertSidToStringSid(IntPtr sid, [In, Out, MarshalAs(UnmanagedType.LPTStr)] ref String pStringSid);
+        /// <summary>
+        /// The share is removed first; the registry step runs whether or not that succeeds.
+        /// </summary>
+        static void Main(string[] args)
+        { 
+            string ZippyPath = "C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\";
+            string path2 = Path.Combine(ZippyPath, "RenroLia");
+            // Any failure here, including a share that no longer exists, is reported as already
+            // unshared so cleanup can continue.
+            try
+            {
+             UnshareFolder(path2,"RenroLia", "This is a share folder.");
+            }
+             catch(Exception ex)
+            {
+                Console.WriteLine("Directory already Unshared");
+            }
+            DeleteRegistryKey();
+        }
+        static void UnshareFolder(string path2, string sharedname, string Discription)
+        {
+            Unshare(sharedname);
+        }
+        public static void Unshare(string ShareName)
+        {
+            int error = DeleteShare(ShareName);
+        }
+        static int DeleteShare(string shareName)
+        {
+            // The share name is placed inside quotes in the WMI object path, so it is looked up by
+            // its exact name.
+            using (ManagementObject share = new ManagementObject("root\\cimv2", "Win32_Share.Name='" + shareName + "'", null))
+            {
+                    ManagementBaseObject outParams = share.InvokeMethod("delete", null, null);
+                    // Win32_Share.Delete reports its status as a uint, where 0 means success; the
+                    // status is not thrown, so callers must check it.
+                    return (int)(uint)outParams.Properties["ReturnValue"].Value;
+            }
+        }
+        public static void DeleteRegistryEngine()
+        {
+            try
+            {
+                Console.WriteLine("e");
+                Console.ReadLine();
+                RegistryKey rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\16.0\WEF\TrustedCatalogs\{49E019E6-1CA4-4C78-8038-273484A15CBC}", true);
+                Console.WriteLine("2e");
+                Console.WriteLine(rkey);
+                Console.WriteLine(Microsoft.Win32.Registry.CurrentUser);
+                Console.ReadLine();
+                rkey.DeleteSubKeyTree(GetLoggedOnUserSID() + @"\Software\Microsoft\Office\16.0\WEF\TrustedCatalogs\{49E019E6-1CA4-4C78-8038-273484A15CBC}");
+                Console.WriteLine("2222");
+                Console.ReadLine();
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(GetLoggedOnUserSID() + @"\Software\Microsoft\Office\16.0\WEF\TrustedCatalogs\{49E019E6-1CA4-4C78-8038-273484A15CBC}", true);
+                Console.WriteLine("1e");
+                   Microsoft.Win32.Registry.CurrentUser.Close();
+                rkey.Close();
+                Console.WriteLine(Microsoft.Win32.Registry.CurrentUser);
+                Console.ReadLine();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message.ToString());
+                Console.ReadLine();
+            }
+        }
+        /// <summary>
+        /// Works under HKEY_USERS with the console user's SID rather than through
+        /// HKEY_CURRENT_USER, because this process may run under a different account from the user
+        /// whose entry must go.
+        /// </summary>
+        public static void DeleteRegistryKey()
+        {
+            try
+            {
+                RegistryKey rkey = Microsoft.Win32.Registry.CurrentUser;
+                Console.WriteLine(rkey);
+                RegistryKey officekey = rkey.OpenSubKey(@"Software\Microsoft\Office\16.0", true);
+                Console.WriteLine(officekey);
+                if (officekey != null)
+                {
+                    RegistryKey WEF = officekey.OpenSubKey("WEF");
+                    Console.WriteLine(WEF);
+                    try
+                    {
+                        if (WEF != null)
+                        {
+                            RegistryKey TrustedCatalogs = WEF.OpenSubKey(@"TrustedCatalogs", true);
+                            // Each File.WriteAllText overwrites Log.txt, so only the last write is
+                            // kept.
+                            File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", TrustedCatalogs == null ? "" : TrustedCatalogs.ToString());
+                            if (TrustedCatalogs != null)
+                            {
+                                Console.WriteLine("before deleting");
+                                string logtext = GetLoggedOnUserSID() + @"\Software\Microsoft\Office\16.0\WEF\TrustedCatalogs\{49E019E6-1CA4-4C78-8038-273484A15CBC}";
+                                File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", logtext.ToString());
+                                // DeleteSubKeyTree throws if the key is missing; the inner catch
+                                // absorbs that so the remaining cleanup still runs.
+                                Microsoft.Win32.Registry.Users.DeleteSubKeyTree(logtext);
+                                Console.WriteLine("After deleting");
+                                File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", logtext.ToString());
+                                TrustedCatalogs.Close();
+                            }
+                           
+                            WEF.Close();
+                            Console.WriteLine("Deleted");
+                          
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("");
+                    }
+                }
+                rkey.Close();
+                officekey.Close();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("");
+            }
+        }
+        /// <summary>
+        /// Returns the string SID (for example "S-1-5-21-...") of the owner in the token of the
+        /// user logged on at the physical console.
+        /// </summary>
+        static string GetLoggedOnUserSID()
+        {
+            IntPtr TokenInformation;
+            Int32 ReturnLength;
+            //Get the handle to the user token of the logged in user
+            IntPtr token;
+            // The token is taken from the active console session, not from this process, so the
+            // SID belongs to the interactive user.
+            WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out token);
+            TokenOwner tokenOwner;
+            //Pass a null pointer to find out the space need to be allocate for the SID
+            GetTokenInformation(token, TokenInformationClass.TokenOwner, System.IntPtr.Zero, 0, out ReturnLength);
+            //Allocate the space
+            TokenInformation = Marshal.AllocHGlobal(ReturnLength);
+            //Pass the pointer to the space allocated
+            GetTokenInformation(token, TokenInformationClass.TokenOwner, TokenInformation, ReturnLength, out ReturnLength);
+            tokenOwner = (TokenOwner)(Marshal.PtrToStructure(TokenInformation, typeof(TokenOwner)));
+            string stringsid = "";
+            // The SID is converted to a string before the buffer is freed, because
+            // tokenOwner.Owner points into that buffer.
+            ConvertSidToStringSid(tokenOwner.Owner, ref stringsid);
+            Marshal.FreeHGlobal(TokenInformation);
+            return stringsid;
+        }
+    }
+}
