@@ -42,18 +42,15 @@ run
 check "job 1: the add-in's share is removed" [ ! -e "$dir/shares/RenroLia" ]
 check "job 1: another share stays" [ -f "$dir/shares/Other" ]
 
-# Job 2: the entry goes from the console user's hive, another catalog stays, Log.txt names it.
-fresh; office_in_current_user; run
-check "job 2: the entry is deleted" [ ! -e "$users/${entry,,}" ]
-check "job 2: another catalog stays" [ -d "$users/{other}" ]
-check "job 2: Log.txt names the deleted path" \
-  [ "$(cat "$dir/$log")" = "S-1-22-1-$(id -u)\\Software\\Microsoft\\Office\\16.0\\WEF\\TrustedCatalogs\\$entry" ]
-
-# A share that is not there is reported as already unshared, and the registry step still runs.
+# Job 2, with the add-in's share absent: that is reported as already unshared and the run goes
+# on; the entry goes from the console user's hive, another catalog stays, and Log.txt names it.
 fresh; office_in_current_user; run
 check "share absent: exits 0" [ "$status" = 0 ]
 check "share absent: reported as already unshared" grep -q "^Directory already Unshared" "$dir/out"
-check "share absent: the registry step still runs" [ ! -e "$users/${entry,,}" ]
+check "job 2, after the share step failed: the entry is deleted" [ ! -e "$users/${entry,,}" ]
+check "job 2: another catalog stays" [ -d "$users/{other}" ]
+check "job 2: Log.txt names the deleted path" \
+  [ "$(cat "$dir/$log")" = "S-1-22-1-$(id -u)\\Software\\Microsoft\\Office\\16.0\\WEF\\TrustedCatalogs\\$entry" ]
 
 # With no Software\Microsoft\Office\16.0 in HKEY_CURRENT_USER nothing under HKEY_USERS is deleted.
 fresh; run
