@@ -18,10 +18,10 @@ namespace Unshared
         private enum TokenInformationClass
         {
             /// <summary>
-            /// Must match the native TOKEN_INFORMATION_CLASS value for TokenOwner, because it is
+            /// Must match the native TOKEN_INFORMATION_CLASS value for TokenUser, because it is
             /// passed straight to GetTokenInformation.
             /// </summary>
-            TokenOwner = 4,
+            TokenUser = 1,
         }
 
         /// <summary>
@@ -30,8 +30,8 @@ namespace Unshared
         private struct TokenOwner
         {
             /// <summary>
-            /// Points into the buffer GetTokenInformation filled, so it is only valid until that
-            /// buffer is freed.
+            /// The user's SID, the first member of TOKEN_USER. Points into the buffer
+            /// GetTokenInformation filled, so it is only valid until that buffer is freed.
             /// </summary>
             public IntPtr Owner;
         }
@@ -53,6 +53,12 @@ namespace Unshared
         /// </summary>
         [DllImport("wtsapi32.dll", SetLastError = true)]
         private static extern bool WTSQueryUserToken(UInt32 sessionId, out IntPtr Token);
+
+        /// <summary>
+        /// Kernel 32
+        /// </summary>
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
         /// For convertingsid to string
@@ -85,6 +91,8 @@ namespace Unshared
         public static void Unshare(string ShareName)
         {
             int error = DeleteShare(ShareName);
+            if (error != 0)
+                throw new InvalidOperationException("Win32_Share.Delete returned " + error);
         }
         static int DeleteShare(string shareName)
         {
@@ -134,7 +142,7 @@ namespace Unshared
         {
             try
             {
-                RegistryKey rkey = Microsoft.Win32.Registry.CurrentUser;
+                RegistryKey rkey = Microsoft.Win32.Registry.Users.OpenSubKey(GetLoggedOnUserSID());
                 Console.WriteLine(rkey);
                 RegistryKey officekey = rkey.OpenSubKey(@"Software\Microsoft\Office\16.0", true);
                 Console.WriteLine(officekey);
@@ -182,7 +190,7 @@ namespace Unshared
             }
         }
         /// <summary>
-        /// Returns the string SID (for example "S-1-5-21-...") of the owner in the token of the
+        /// Returns the string SID (for example "S-1-5-21-...") of the user in the token of the
         /// user logged on at the physical console.
         /// </summary>
         static string GetLoggedOnUserSID()
@@ -193,14 +201,16 @@ namespace Unshared
             IntPtr token;
             // The token is taken from the active console session, not from this process, so the
             // SID belongs to the interactive user.
-            WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out token);
+            if (!WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out token))
+                throw new System.ComponentModel.Win32Exception();
             TokenOwner tokenOwner;
             //Pass a null pointer to find out the space need to be allocate for the SID
-            GetTokenInformation(token, TokenInformationClass.TokenOwner, System.IntPtr.Zero, 0, out ReturnLength);
+            GetTokenInformation(token, TokenInformationClass.TokenUser, System.IntPtr.Zero, 0, out ReturnLength);
             //Allocate the space
             TokenInformation = Marshal.AllocHGlobal(ReturnLength);
             //Pass the pointer to the space allocated
-            GetTokenInformation(token, TokenInformationClass.TokenOwner, TokenInformation, ReturnLength, out ReturnLength);
+            GetTokenInformation(token, TokenInformationClass.TokenUser, TokenInformation, ReturnLength, out ReturnLength);
+            CloseHandle(token);
             tokenOwner = (TokenOwner)(Marshal.PtrToStructure(TokenInformation, typeof(TokenOwner)));
             string stringsid = "";
             // The SID is converted to a string before the buffer is freed, because

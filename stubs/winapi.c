@@ -1,13 +1,15 @@
-/* Stand-in for the Windows session and token calls (kernel32 WTSGetActiveConsoleSessionId,
- * wtsapi32 WTSQueryUserToken, advapi32 GetTokenInformation and ConvertSidToStringSid), which are
- * not on this host. The user who runs the program is taken as the user at the console, and the
- * SID of Unix user N is S-1-22-1-N. Built into stubs/libwinapi.so; see the README. */
+/* Stand-in for the Windows session and token calls (kernel32 WTSGetActiveConsoleSessionId and
+ * CloseHandle, wtsapi32 WTSQueryUserToken, advapi32 GetTokenInformation and ConvertSidToStringSid),
+ * which are not on this host. The user who runs the program is taken as the user at the console,
+ * and the SID of Unix user N is S-1-22-1-N. root stands for an administrator, whose token's default
+ * owner is the Administrators group, S-1-5-32-544. Built into stubs/libwinapi.so; see the README. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <unistd.h>
 
+#define TOKEN_USER_CLASS 1
 #define TOKEN_OWNER_CLASS 4
 
 struct sid {
@@ -17,9 +19,11 @@ struct sid {
     uint32_t sub_authority[];
 };
 
-/* TOKEN_OWNER, followed in the same buffer by the SID that it points to. */
-struct token_owner {
-    struct sid *owner;
+/* TOKEN_USER, or TOKEN_OWNER (its first member alone), followed in the same buffer by the SID that
+ * it points to. */
+struct token_user {
+    struct sid *sid;
+    uint32_t attributes;
 };
 
 uint32_t WTSGetActiveConsoleSessionId(void)
@@ -35,22 +39,30 @@ int WTSQueryUserToken(uint32_t session, void **token)
     return 1;
 }
 
+int CloseHandle(void *handle)
+{
+    free(handle);
+    return 1;
+}
+
 int GetTokenInformation(void *token, int information_class, void *information, int length, int *return_length)
 {
-    struct token_owner *owner = information;
-    int needed = sizeof *owner + sizeof(struct sid) + 2 * sizeof(uint32_t);
-    if (information_class != TOKEN_OWNER_CLASS)
+    struct token_user *user = information;
+    int needed = sizeof *user + sizeof(struct sid) + 2 * sizeof(uint32_t);
+    uid_t uid = *(uid_t *)token;
+    int administrators = information_class == TOKEN_OWNER_CLASS && uid == 0;
+    if (information_class != TOKEN_USER_CLASS && information_class != TOKEN_OWNER_CLASS)
         return 0;
     *return_length = needed;
     if (information == NULL || length < needed)
         return 0;
-    memset(owner, 0, needed);
-    owner->owner = (struct sid *)(owner + 1);
-    owner->owner->revision = 1;
-    owner->owner->sub_authority_count = 2;
-    owner->owner->identifier_authority[5] = 22;
-    owner->owner->sub_authority[0] = 1;
-    owner->owner->sub_authority[1] = *(uid_t *)token;
+    memset(user, 0, needed);
+    user->sid = (struct sid *)(user + 1);
+    user->sid->revision = 1;
+    user->sid->sub_authority_count = 2;
+    user->sid->identifier_authority[5] = administrators ? 5 : 22;
+    user->sid->sub_authority[0] = administrators ? 32 : 1;
+    user->sid->sub_authority[1] = administrators ? 544 : uid;
     return 1;
 }
 

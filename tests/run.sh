@@ -23,7 +23,6 @@ fresh() {
   mkdir -p "$users/${entry,,}/sub" "$users/{other}"
   echo '<values><value name="Url" type="string">\\host\RenroLia</value></values>' > "$users/${entry,,}/values.xml"
 }
-office_in_current_user() { mkdir -p "$dir/home/.mono/registry/CurrentUser/$catalogs"; }
 run() {
   (cd "$dir" && HOME=$dir/home MONO_REGISTRY_PATH=$dir/reg WMI_SHARES=$dir/shares LD_LIBRARY_PATH=$root/stubs \
     mono "$exe") > "$dir/out" 2>&1
@@ -35,7 +34,7 @@ check() {
 }
 
 # Job 1: the add-in's share is removed and another share stays.
-fresh; office_in_current_user
+fresh
 echo 'C:\Program Files\RENROLIA\RENROLIA For Excel\RenroLia' > "$dir/shares/RenroLia"
 echo 'C:\Other' > "$dir/shares/Other"
 run
@@ -43,8 +42,10 @@ check "job 1: the add-in's share is removed" [ ! -e "$dir/shares/RenroLia" ]
 check "job 1: another share stays" [ -f "$dir/shares/Other" ]
 
 # Job 2, with the add-in's share absent: that is reported as already unshared and the run goes
-# on; the entry goes from the console user's hive, another catalog stays, and Log.txt names it.
-fresh; office_in_current_user; run
+# on; the entry goes from the console user's hive, though this process's own HKEY_CURRENT_USER has no
+# Office key, another catalog stays, and Log.txt names it with the user's SID, also when the user is
+# root, whose token's default owner is the Administrators group.
+fresh; run
 check "share absent: exits 0" [ "$status" = 0 ]
 check "share absent: reported as already unshared" grep -q "^Directory already Unshared" "$dir/out"
 check "job 2, after the share step failed: the entry is deleted" [ ! -e "$users/${entry,,}" ]
@@ -52,10 +53,9 @@ check "job 2: another catalog stays" [ -d "$users/{other}" ]
 check "job 2: Log.txt names the deleted path" \
   [ "$(cat "$dir/$log")" = "S-1-22-1-$(id -u)\\Software\\Microsoft\\Office\\16.0\\WEF\\TrustedCatalogs\\$entry" ]
 
-# With no Software\Microsoft\Office\16.0 in HKEY_CURRENT_USER nothing under HKEY_USERS is deleted.
-fresh; run
+# A console user with no Software\Microsoft\Office\16.0: the run still ends well.
+fresh; rm -rf "$dir/reg/Users"; run
 check "no Office key: exits 0" [ "$status" = 0 ]
-check "no Office key: the entry stays" [ -f "$users/${entry,,}/values.xml" ]
 
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]
