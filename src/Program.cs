@@ -142,7 +142,8 @@ namespace Unshared
         {
             try
             {
-                RegistryKey rkey = Microsoft.Win32.Registry.Users.OpenSubKey(GetLoggedOnUserSID());
+                string sid = GetLoggedOnUserSID();
+                RegistryKey rkey = Microsoft.Win32.Registry.Users.OpenSubKey(sid);
                 Console.WriteLine(rkey);
                 RegistryKey officekey = rkey.OpenSubKey(@"Software\Microsoft\Office\16.0", true);
                 Console.WriteLine(officekey);
@@ -161,7 +162,7 @@ namespace Unshared
                             if (TrustedCatalogs != null)
                             {
                                 Console.WriteLine("before deleting");
-                                string logtext = GetLoggedOnUserSID() + @"\Software\Microsoft\Office\16.0\WEF\TrustedCatalogs\{49E019E6-1CA4-4C78-8038-273484A15CBC}";
+                                string logtext = sid + @"\Software\Microsoft\Office\16.0\WEF\TrustedCatalogs\{49E019E6-1CA4-4C78-8038-273484A15CBC}";
                                 File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", logtext.ToString());
                                 // DeleteSubKeyTree throws if the key is missing; the inner catch
                                 // absorbs that so the remaining cleanup still runs.
