@@ -70,13 +70,13 @@ namespace Unshared
         /// </summary>
         static void Main(string[] args)
         { 
-            string ZippyPath = "C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\";
-            string path2 = Path.Combine(ZippyPath, "RenroLia");
+            string installPath = "C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\";
+            string folderPath = Path.Combine(installPath, "RenroLia");
             // Any failure here, including a share that no longer exists, is reported as already
             // unshared so cleanup can continue.
             try
             {
-             UnshareFolder(path2,"RenroLia", "This is a share folder.");
+             UnshareFolder(folderPath,"RenroLia", "This is a share folder.");
             }
              catch(Exception ex)
             {
@@ -84,9 +84,9 @@ namespace Unshared
             }
             DeleteRegistryKey();
         }
-        static void UnshareFolder(string path2, string sharedname, string Discription)
+        static void UnshareFolder(string folderPath, string shareName, string description)
         {
-            Unshare(sharedname);
+            Unshare(shareName);
         }
         public static void Unshare(string ShareName)
         {
