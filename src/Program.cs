@@ -27,13 +27,13 @@ namespace Unshared
         /// <summary>
         /// Struct to marshal the call to GetTokenInformation in to
         /// </summary>
-        private struct TokenOwner
+        private struct TokenUser
         {
             /// <summary>
             /// The user's SID, the first member of TOKEN_USER. Points into the buffer
             /// GetTokenInformation filled, so it is only valid until that buffer is freed.
             /// </summary>
-            public IntPtr Owner;
+            public IntPtr Sid;
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace Unshared
             // SID belongs to the interactive user.
             if (!WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out token))
                 throw new System.ComponentModel.Win32Exception();
-            TokenOwner tokenOwner;
+            TokenUser tokenUser;
             //Pass a null pointer to find out the space need to be allocate for the SID
             GetTokenInformation(token, TokenInformationClass.TokenUser, System.IntPtr.Zero, 0, out ReturnLength);
             //Allocate the space
@@ -212,11 +212,11 @@ namespace Unshared
             //Pass the pointer to the space allocated
             GetTokenInformation(token, TokenInformationClass.TokenUser, TokenInformation, ReturnLength, out ReturnLength);
             CloseHandle(token);
-            tokenOwner = (TokenOwner)(Marshal.PtrToStructure(TokenInformation, typeof(TokenOwner)));
+            tokenUser = (TokenUser)(Marshal.PtrToStructure(TokenInformation, typeof(TokenUser)));
             string stringsid = "";
             // The SID is converted to a string before the buffer is freed, because
-            // tokenOwner.Owner points into that buffer.
-            ConvertSidToStringSid(tokenOwner.Owner, ref stringsid);
+            // tokenUser.Sid points into that buffer.
+            ConvertSidToStringSid(tokenUser.Sid, ref stringsid);
             Marshal.FreeHGlobal(TokenInformation);
             return stringsid;
         }
