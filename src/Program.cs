@@ -45,7 +45,7 @@ namespace Unshared
         /// <summary>
         /// Kernel 32
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll")]
         private static extern uint WTSGetActiveConsoleSessionId();
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace Unshared
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
                 Console.ReadLine();
             }
         }
@@ -163,12 +163,12 @@ namespace Unshared
                             {
                                 Console.WriteLine("before deleting");
                                 string logtext = sid + @"\Software\Microsoft\Office\16.0\WEF\TrustedCatalogs\{49E019E6-1CA4-4C78-8038-273484A15CBC}";
-                                File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", logtext.ToString());
+                                File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", logtext);
                                 // DeleteSubKeyTree throws if the key is missing; the inner catch
                                 // absorbs that so the remaining cleanup still runs.
                                 Microsoft.Win32.Registry.Users.DeleteSubKeyTree(logtext);
                                 Console.WriteLine("After deleting");
-                                File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", logtext.ToString());
+                                File.WriteAllText("C:\\Program Files\\RENROLIA\\RENROLIA For Excel\\RenroLia\\Log.txt", logtext);
                                 TrustedCatalogs.Close();
                             }
                            
@@ -206,13 +206,13 @@ namespace Unshared
                 throw new System.ComponentModel.Win32Exception();
             TokenUser tokenUser;
             //Pass a null pointer to find out the space need to be allocate for the SID
-            GetTokenInformation(token, TokenInformationClass.TokenUser, System.IntPtr.Zero, 0, out ReturnLength);
+            GetTokenInformation(token, TokenInformationClass.TokenUser, IntPtr.Zero, 0, out ReturnLength);
             //Allocate the space
             TokenInformation = Marshal.AllocHGlobal(ReturnLength);
             //Pass the pointer to the space allocated
             GetTokenInformation(token, TokenInformationClass.TokenUser, TokenInformation, ReturnLength, out ReturnLength);
             CloseHandle(token);
-            tokenUser = (TokenUser)(Marshal.PtrToStructure(TokenInformation, typeof(TokenUser)));
+            tokenUser = (TokenUser)Marshal.PtrToStructure(TokenInformation, typeof(TokenUser));
             string stringsid = "";
             // The SID is converted to a string before the buffer is freed, because
             // tokenUser.Sid points into that buffer.
